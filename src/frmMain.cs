@@ -10,9 +10,9 @@ namespace wxmClient
     public partial class frmMain : Form
         {
         string FileVers = string.Empty;
-        public const string LOCAL_SENDDIR = @"Send\";
-        public const string LOCAL_RECVDIR = @"Recv\";
-        public const string LOCAL_TEMPRECVDIR = @"Recv\Working\";
+        public const string LOCAL_SENDDIR = @"Send/";
+        public const string LOCAL_RECVDIR = @"Recv/";
+        public const string LOCAL_TEMPRECVDIR = @"Recv/Working/";
 
         NorleRio.MessLog messLog = new MessLog(@"wxmClient.log");
 
@@ -332,7 +332,7 @@ namespace wxmClient
 
         private void frmMain_Load(object sender, EventArgs e)
             {
-            string filename = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.Replace(@"file:///", string.Empty);
+            string filename = System.Reflection.Assembly.GetExecutingAssembly().Location;
             System.Diagnostics.FileVersionInfo info = System.Diagnostics.FileVersionInfo.GetVersionInfo(filename);
 
             this.FileVers = info.FileVersion;
@@ -354,7 +354,7 @@ namespace wxmClient
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
                 {
-                foreach (string one in args)
+                foreach (string one in args.Skip(1))
                     {
                     if (one.ToLower().Contains("i"))
                         {
