@@ -87,11 +87,6 @@ namespace wxmStub
             return index == HeaderContentType ? this.contentType : index == HeaderContentLength ? this.body.Length.ToString() : null;
             }
 
-        public override string GetUnknownRequestHeader(string name)
-            {
-            return string.Equals(name, "SOAPAction", StringComparison.OrdinalIgnoreCase) ? this.soapAction : null;
-            }
-
         public override string[][] GetUnknownRequestHeaders()
             {
             return this.soapAction == null ? null : new[] { new[] { "SOAPAction", this.soapAction } };

@@ -44,6 +44,15 @@ namespace wxmClient.Tests
             return ini;
             }
 
+        // a pending object of the stand-in for the user, with one file
+        private string Pending(string user, string file, string text)
+            {
+            string pending = Path.Combine(this.standIn.Data, user, "update1");
+            Directory.CreateDirectory(pending);
+            File.WriteAllText(Path.Combine(pending, file), text);
+            return pending;
+            }
+
         private static T Field<T>(frmMain form, string name)
             {
             return (T)typeof(frmMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -159,12 +168,10 @@ namespace wxmClient.Tests
         public void DownloadFetchesThePendingObjectIntoRecv()
             {
             INIFile ini = WorldPro("A1B2C3", "U000042", "1");
-            string pending = Path.Combine(this.standIn.Data, "U000042", "update1");
-            Directory.CreateDirectory(pending);
+            string pending = this.Pending("U000042", "small.txt", "small");
             byte[] big = new byte[40000];
             new Random(2).NextBytes(big);
             File.WriteAllBytes(Path.Combine(pending, "big.bin"), big);
-            File.WriteAllText(Path.Combine(pending, "small.txt"), "small");
             using (frmMain form = new frmMain())
                 {
                 Assert.Contains("Downloaded 2 files", Click(form, "mnuDownload"));
@@ -180,9 +187,7 @@ namespace wxmClient.Tests
         public void DownloadKeepsOutAFileWithAWrongHashOrANameOutsideRecv()
             {
             WorldPro("A1B2C3", "U000043", "1");
-            string pending = Path.Combine(this.standIn.Data, "U000043", "update1");
-            Directory.CreateDirectory(pending);
-            File.WriteAllText(Path.Combine(pending, "bad.txt"), "bad");
+            string pending = this.Pending("U000043", "bad.txt", "bad");
             using (frmMain form = new frmMain())
                 {
                 object req = typeof(frmMain).GetMethod("BuildRequest", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "U000043" });
@@ -208,9 +213,7 @@ namespace wxmClient.Tests
         public void DownloadInMode0GivesUpWhenTheUserDoesNotAnswer()
             {
             WorldPro("A1B2C3", "U000044", "0");
-            string pending = Path.Combine(this.standIn.Data, "U000044", "update1");
-            Directory.CreateDirectory(pending);
-            File.WriteAllText(Path.Combine(pending, "asked.txt"), "asked");
+            string pending = this.Pending("U000044", "asked.txt", "asked");
             using (frmMain form = new frmMain())
                 {
                 Assert.Contains("User Failed to Respond to 'Accept Download?' request", Click(form, "mnuDownload"));
@@ -255,6 +258,7 @@ namespace wxmClient.Tests
 
             Assert.True(File.Exists(Path.Combine(this.standIn.Data, user, "checkin")));
             Assert.Empty(Directory.GetFiles(dir + "/send"));
+            Assert.Contains(Directory.GetFiles(Path.Combine(this.standIn.Data, "inetpub/ftproot/mailups")), f => File.ReadAllText(f) == "round");
             }
         }
     }

@@ -27,6 +27,7 @@ namespace wxmClient.Tests
         public void Dispose()
             {
             this.process.Kill();
+            Directory.Delete(this.Data, true);
             }
         }
     }
