@@ -30,6 +30,7 @@ namespace wxmClient
             bool Result = CurrentCB;
             int val = Enable ? 0 : -1;
             SetOneIni("ODTRIGGER", "Offset", val);
+            this.CurrentCB = Enable;
             return Result;
             }
 
@@ -250,42 +251,52 @@ namespace wxmClient
         private void mnuUpload_Click(object sender, EventArgs e)
             {
             this.mnuUpload.Enabled = false;
-            INIFile ini = new INIFile(MessLog.ApplicationPath() + "worldpro.ini");
-            string acct = ini.Read("Shipper Information", "UPSAccount");
-            if (acct.Length != 6)
+            try
                 {
-                this.Log("Invalid Shipper in worldpro.ini");
-                }
-            else
-                {
-                // get the user account
-                string user = ini.Read("ASYNC", "User");
-
-                if (user.Length > 0)
+                INIFile ini = new INIFile(MessLog.ApplicationPath() + "worldpro.ini");
+                string acct = ini.Read("Shipper Information", "UPSAccount");
+                if (acct.Length != 6)
                     {
-                    UploadOne(MessLog.ApplicationPath() + "worldpro.ini", acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\worldpro\", ".ini", false);
-                    string wpsys = MessLog.ApplicationPath() + "wpsystem.ini";
-                    if (File.Exists(wpsys))
+                    this.Log("Invalid Shipper in worldpro.ini");
+                    }
+                else
+                    {
+                    // get the user account
+                    string user = ini.Read("ASYNC", "User");
+
+                    if (user.Length > 0)
                         {
-                        UploadOne(wpsys, acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\wpsystem\", ".ini", false);
+                        UploadOne(MessLog.ApplicationPath() + "worldpro.ini", acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\worldpro\", ".ini", false);
+                        string wpsys = MessLog.ApplicationPath() + "wpsystem.ini";
+                        if (File.Exists(wpsys))
+                            {
+                            UploadOne(wpsys, acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\wpsystem\", ".ini", false);
+                            }
+
+                        string shippdbf = MessLog.ApplicationPath() + "shipper.dbf";
+                        if (File.Exists(shippdbf))
+                            {
+                            UploadOne(shippdbf, acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\shipper\", ".dbf", false);
+                            }
                         }
 
-                    string shippdbf = MessLog.ApplicationPath() + "shipper.dbf";
-                    if (File.Exists(shippdbf))
+                    // now upload .dmt files from the Send directory under a .tmp name
+                    string[] srcFiles = Directory.GetFiles(MessLog.ApplicationPath() + "send", "*.dmt");
+                    foreach (string fn in srcFiles)
                         {
-                        UploadOne(shippdbf, acct, user + ".tmp", @"c:\inetpub\wwwroot\AcctFiles\shipper\", ".dbf", false);
+                        if (!UploadOne(fn, acct, String.Format("{0}_{1}.tmp", acct, DateTime.Now.ToString("yyyyMMddHHmmssff")), @"c:\inetpub\ftproot\mailups", ".dmt", true))
+                            break;
                         }
                     }
-
-                // now upload .dmt files from the Send directory under a .tmp name
-                string[] srcFiles = Directory.GetFiles(MessLog.ApplicationPath() + "send", "*.dmt");
-                foreach (string fn in srcFiles)
-                    {
-                    if (!UploadOne(fn, acct, String.Format("{0}_{1}.tmp", acct, DateTime.Now.ToString("yyyyMMddHHmmssff")), @"c:\inetpub\ftproot\mailups", ".dmt", true))
-                        break;
-                    }
                 }
-            this.mnuUpload.Enabled = true;
+            catch (Exception ex)
+                {
+                this.Log("Excp Upload: {0}", ex.Message);
+                }
+            finally
+                {
+                this.mnuUpload.Enabled = true;
+                }
             }
 
         private void mnuExit_Click(object sender, EventArgs e)
@@ -338,8 +349,8 @@ namespace wxmClient
             this.FileVers = info.FileVersion;
             this.Text = this.Text + " v" + this.FileVers;
 
-            Directory.CreateDirectory(LOCAL_RECVDIR);
-            Directory.CreateDirectory(LOCAL_TEMPRECVDIR);
+            Directory.CreateDirectory(MessLog.ApplicationPath() + LOCAL_RECVDIR);
+            Directory.CreateDirectory(MessLog.ApplicationPath() + LOCAL_TEMPRECVDIR);
 
             this.tmrStart.Enabled = true;
             }
@@ -479,13 +490,13 @@ namespace wxmClient
 
                 try
                     {
-                    FileStream fs = new FileStream(Fn, FileMode.Append, FileAccess.Write);
-                    fs.Write(contents, 0, readcnt);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(Fn, FileMode.Append, FileAccess.Write))
+                        fs.Write(contents, 0, readcnt);
                     }
-                catch
+                catch (Exception ex)
                     {
                     // error it says a file is in the way or some other problem, we stop this
+                    this.Log("Download Excp: {0} Fn: {1}", ex.Message, Fn);
                     mode = -3;
                     break;
                     }

@@ -66,14 +66,22 @@ namespace wxmClient.Tests
             }
 
         [Fact]
-        public void StartPutsTheVersionInTheTitleAndMakesRecvWorking()
+        public void StartPutsTheVersionInTheTitleAndMakesRecvWorkingBesideTheProgram()
             {
-            Directory.Delete(frmMain.LOCAL_RECVDIR, true);
-            using (frmMain form = new frmMain())
+            Directory.Delete(Dir + frmMain.LOCAL_RECVDIR, true);
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try
                 {
-                form.Show();
-                Assert.EndsWith(" v1.0.0.0", form.Text);
-                Assert.True(Directory.Exists(frmMain.LOCAL_TEMPRECVDIR));
+                using (frmMain form = new frmMain())
+                    {
+                    form.Show();
+                    Assert.EndsWith(" v1.0.0.0", form.Text);
+                    Assert.True(Directory.Exists(Dir + frmMain.LOCAL_TEMPRECVDIR));
+                    }
+                }
+            finally
+                {
+                Environment.CurrentDirectory = Dir;
                 }
             }
 
@@ -146,6 +154,14 @@ namespace wxmClient.Tests
             Assert.Equal(new[] { 3, big.Length }, Directory.GetFiles(mailups, "A1B2C3_*.dmt").Select(f => (int)new FileInfo(f).Length).OrderBy(n => n));
             Assert.Contains(Directory.GetFiles(mailups), f => File.ReadAllBytes(f).SequenceEqual(big));
             Assert.Empty(Directory.GetFiles(Dir + "send"));
+
+            // with no send folder the failure is logged and Upload stays usable
+            Directory.Delete(Dir + "send");
+            using (frmMain form = new frmMain())
+                {
+                Assert.Contains("Excp Upload: ", Click(form, "mnuUpload"));
+                Assert.True(Field<ToolStripMenuItem>(form, "mnuUpload").Enabled);
+                }
             }
 
         [Fact]
