@@ -516,10 +516,7 @@ namespace wxmClient
                         {
                         if (service.AckFile(req, obj, obj.Files[ndx]))
                             {
-                            string dest = String.Empty;
-                            string ext = Path.GetExtension(obj.Files[ndx].FileName);
-
-                            dest = string.Format("{0}{1}{2}", MessLog.ApplicationPath(), LOCAL_RECVDIR, obj.Files[ndx].FileName);
+                            string dest = string.Format("{0}{1}{2}", MessLog.ApplicationPath(), LOCAL_RECVDIR, obj.Files[ndx].FileName);
                             if (!IsInsideFolder(dest, MessLog.ApplicationPath() + LOCAL_RECVDIR))
                                 {
                                 this.Log("Download: invalid file name {0}", obj.Files[ndx].FileName);
